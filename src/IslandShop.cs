@@ -543,4 +543,6 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop {
             SaleDataUpdated.SafeInvoke(response);
         }
     }
+
+    public enum IslandShopItemState { Locked, Current, Owned, Damaged }
 }

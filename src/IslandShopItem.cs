@@ -99,8 +99,14 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop
 
             // Once owned, the sale flag is cleared for good, but an unowned item keeps its sale
             // price on later updates.
+            // An owned item's sale also ends its timer, its per-second reports and the ending mark.
             if(_isOwned)
+            {
                 _isOnSale = false;
+                _saleEnding.SetActive(false);
+                _saleTimer.End -= OnSaleEnd;
+                JellyServiceLocator.CoroutineService.EachSecond -= OnSecondPassed;
+            }
 
             if(!_isOnSale)
                 SetItemPrice(price);
