@@ -35,9 +35,7 @@ static class Game {
         JellySingletonHolder<IslandCashCollector, IslandCashCollector>.Instance = null;
         JellySingletonHolder<GUIManager, GUIManager>.Instance = null;
         JellySingletonHolder<IslandNameView, IslandNameView>.Instance = null;
-        JellySingletonHolder<TransitionManager, TransitionManager>.Instance = null;
         JellySingletonHolder<FinishIslandTreasure, FinishIslandTreasure>.Instance = null;
-        TutorialManager.Instance.ShowShop = true;
         JellySingletonHolder<GameManager, GameManager>.Instance.Init(server);
         beforeScene?.Invoke();
         return new IslandShopScene();

@@ -44,8 +44,7 @@ public class SaleTests {
         Wait(4);
         Assert.False(Part(scene, Tower, 0, "SaleEnding").gameObject.activeSelf);
 
-        server.Sale.Items.Add(server.Sale.Items[0]);
-        server.Sale.Items[1].ItemLevel = 2;
+        server.Sale = Server(sale: SaleItem("Tower", 2, 100)).Sale;
         server.Sale.IsValid = false;
         server.Sale.SaleId = "invalid";
         saleManager.GetSaleData();
