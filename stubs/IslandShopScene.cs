@@ -15,7 +15,7 @@ public class IslandShopScene {
 
     public IslandShopScene() {
         var managerObject = new GameObject("IslandManager") { activeSelf = false };
-        IslandManager = managerObject.AddComponent<IslandManager>();
+        var islandManager = managerObject.AddComponent<IslandManager>();
         var shopObject = new GameObject("IslandShop") { activeSelf = false };
         var animator = shopObject.AddComponent<Animator>();
         Shop = shopObject.AddComponent<IslandShop>();
@@ -28,12 +28,11 @@ public class IslandShopScene {
         Set(Shop, "_islandShopItemPtefab", BuildItemPrefab());
         Set(Shop, "_animator", animator);
         Set(Shop, "_woodBarImage", WoodBar);
-        Set(IslandManager, "_islandShop", Shop);
+        Set(islandManager, "_islandShop", Shop);
         managerObject.SetActive(true);
         shopObject.SetActive(true);
     }
 
-    public IslandManager IslandManager { get; }
     public IslandShop Shop { get; }
     public LayoutGroup[] Rows { get; }
     public Image WoodBar { get; }
