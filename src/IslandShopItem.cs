@@ -98,7 +98,7 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop
             _isEnabled = (state != IslandShopItemState.Locked);
 
             // Once owned, the sale flag is cleared for good, but an unowned item keeps its sale
-            // price on later updates.
+            // price on later updates until the sale ends.
             // An owned item's sale also ends its timer, its per-second reports and the ending mark.
             if(_isOwned)
             {
@@ -234,6 +234,7 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop
 
         private void OnSaleEnd()
         {
+            _isOnSale = false;
             _saleEnding.SetActive(true);
             JellyServiceLocator.CoroutineService.EachSecond -= OnSecondPassed;
         }

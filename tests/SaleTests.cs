@@ -9,7 +9,8 @@ using static PirateKings.IslandItemType;
 public class SaleTests {
     [Fact]
     public void SaleShowsItsPriceCountsDownAndEnds() {
-        var scene = Start(Server(sale: SaleItem("Tower", 2, 600)));
+        var server = Server(sale: SaleItem("Tower", 2, 600));
+        var scene = Start(server);
         var fill = Part(scene, Tower, 1, "DurationClock").Find("Fill").GetComponent<Image>();
 
         Assert.Equal("600", Text(scene, Tower, 1, "PriceEnabled"));
@@ -29,8 +30,13 @@ public class SaleTests {
         AnalyticsManager.SetIslandShopItemSaleTimer(-1);
         Wait(2);
         Assert.Equal(-1, AnalyticsManager.IslandShopItemSaleTimer);
+        server.Player.Cash = 4999;
+        JellyServiceLocator.CkmClient.Login();
+        Assert.Equal("800", Text(scene, Tower, 1, "PriceEnabled"));
+        Assert.False(Flag(scene, Tower, 1, "IsOnSale"));
         Assert.True(scene.TapItem(Tower, 1));
-        Assert.Equal(4400, JellyServiceLocator.CkmClient.LatestPlayerImage.Cash);
+        Assert.False(AnalyticsManager.IslandShopItemSale);
+        Assert.Equal(4399, JellyServiceLocator.CkmClient.LatestPlayerImage.Cash); // the server stand-in keeps its sale
     }
 
     [Fact]
