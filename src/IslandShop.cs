@@ -144,6 +144,16 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop {
 	    void OnDestroy()
 	    {
             UnSubscribeFromSaleDataUpdates();
+            JellyServiceLocator.AndroidInput.OnCloseMenu -= GotCloseEvent;
+            JellyServiceLocator.CkmClient.OnPlayerStateChanged -= UpdateShopCurrent;
+            JellyServiceLocator.CkmClient.OnPlayerIslandLevelChanged -= OnPlayerIslandLevelChanged;
+            JellySingletonHolder<IWheel, Wheel>.Instance.OnFinishSpin -= OnFinishSpin;
+            JellySingletonHolder<SlotMachine, SlotMachine>.Instance.OnFinishSpin -= OnFinishSlotSpin;
+            JellySingletonHolder<IslandCashCollector, IslandCashCollector>.Instance.ClaimGoldSuccess -= OnClaimGoldSuccess;
+            JellyServiceLocator.MainMenuInterface.SideMenuOpenStart -= SideMainMenuOpenStart;
+            JellyServiceLocator.MainMenuInterface.SideMenuCloseStart -= SideMainMenuCloseStart;
+            JellyServiceLocator.MainMenuInterface.SideMenuClosed -= SideMainMenuCloseStart;
+            JellyServiceLocator.MainMenuInterface.SideMenuOpened -= SideMainMenuOpenStart;
 	    }
 
 

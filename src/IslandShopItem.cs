@@ -65,6 +65,11 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop
             SetAnimatorStates();
         }
 
+        private void OnDestroy()
+        {
+            JellyServiceLocator.CoroutineService.EachSecond -= OnSecondPassed;
+        }
+
         #endregion
 
         private void SetAnimatorStates()

@@ -85,6 +85,10 @@ namespace PirateKings {
             HandIsland(JellyServiceLocator.CkmClient.LatestPlayerImage);
         }
 
+        void OnDestroy() {
+            JellyServiceLocator.CkmClient.OnPlayerStateChanged -= HandIsland;
+        }
+
         private void HandIsland(Player player) {
             if (player.Island.CompareTo(_handedIsland) == 0)
                 return;

@@ -163,6 +163,8 @@ namespace UnityEngine {
                 ?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
 
         public Coroutine StartCoroutine(IEnumerator routine) {
+            if (!this)
+                throw new InvalidOperationException($"The {GetType().Name} has been destroyed but is still used.");
             var coroutine = new Coroutine(this, routine);
             if (!coroutine.IsDone)
                 EngineLoop.Coroutines.Add(coroutine);

@@ -45,6 +45,12 @@ public class PanelTests {
         Assert.Equal(0, othersAsked);
         EngineLoop.Frame(0.1f, KeyCode.Escape);
         Assert.Equal(1, othersAsked);
+
+        scene.TapTopBar();
+        Wait(0.2f);
+        Object.Destroy(scene.Shop.gameObject);
+        EngineLoop.Frame(0.1f, KeyCode.Escape);
+        Assert.Equal(2, othersAsked);
     }
 
     [Fact]

@@ -69,8 +69,14 @@ public class SaleTests {
         Assert.Equal("island-2", AnalyticsManager.ExpectedCashSpentInSale);
 
         Object.Destroy(scene.Shop.gameObject);
+        Object.Destroy(JellySingletonHolder<IslandManager, IslandManager>.Instance.gameObject);
         server.Sale.SaleId = "after-destroy";
         saleManager.GetSaleData();
         Assert.Equal("island-2", AnalyticsManager.ExpectedCashSpentInSale);
+        server.Player.Island.Level = 3;
+        JellyServiceLocator.CkmClient.Login();
+        AnalyticsManager.SetIslandShopItemSaleTimer(-1);
+        Wait(1.1f);
+        Assert.Equal(-1, AnalyticsManager.IslandShopItemSaleTimer);
     }
 }
