@@ -192,8 +192,8 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop {
                 // Enum.Parse throw and stops the remaining items.
                 IslandItemType type = (IslandItemType)Enum.Parse(typeof (IslandItemType), item.ItemType);
                 // ItemLevel is 1-based; level 1 maps to slot 0, and a level outside 1..5 throws.
-                IslandShopItem sittins = _items[type][item.ItemLevel - 1];
-                sittins.SetSale(item.Price, item.RemainingTime, item.SaleDuration);
+                IslandShopItem shopItem = _items[type][item.ItemLevel - 1];
+                shopItem.SetSale(item.Price, item.RemainingTime, item.SaleDuration);
                 if(!_saleItems.ContainsKey(type))
                     _saleItems[type] = new List<int>();
                 _saleItems[type].Add(item.ItemLevel);
