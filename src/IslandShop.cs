@@ -516,14 +516,12 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop {
             if (_saleItems == null)
                 return false;
 
-            var hasType = _saleItems.ContainsKey(type);
-            if(!hasType)
+            if(!_saleItems.ContainsKey(type))
                 return false;
 
             // level is a 0-based slot index here while sale levels are 1-based; slot 0 checks
             // level 1.
-            var isItemOnSale = _saleItems[type].Contains(level + 1);
-            return isItemOnSale;
+            return _saleItems[type].Contains(level + 1);
         }
         #endregion
     }

@@ -188,8 +188,7 @@ namespace PirateKings.Assets.Scripts.GUI.IslandShop
             var rect = new Rect(rectX, rectY, rectWidth, rectHeight);
             // A new Sprite is made on every image change; the old one is left for
             // Resources.UnloadUnusedAssets in UpdateShop.
-            Sprite sprite = Sprite.Create(tex, rect, new Vector2(.5f, .5f));
-            _image.sprite = sprite;
+            _image.sprite = Sprite.Create(tex, rect, new Vector2(.5f, .5f));
             _image.transform.localScale = new Vector3(itemScale, itemScale, itemScale);
         }
 
